@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ZenneDor.SceneOptimizer
+{
+    public abstract class OptimizedInternal : MonoBehaviour
+    {
+        
+    }
+}
