@@ -82,8 +82,8 @@ namespace ZenneDor.SceneOptimizer
         #region Snap To Ground / Align to Ground / Align and Snap to Ground
 
         /// <summary>
-        /// Casts down from InternalSettings.OAFNBIDOLGN above the object over
-        /// InternalSettings.ECGNAPMPBOF, ignoring the object and its children. RaycastAll returns
+        /// Casts down from InternalSettings.OffsetCheck above the object over
+        /// InternalSettings.DistanceCheck, ignoring the object and its children. RaycastAll returns
         /// hits in no set order.
         /// </summary>
         public void AlignSnapToGroundSlope(GameObject gameObject)
@@ -92,9 +92,9 @@ namespace ZenneDor.SceneOptimizer
 
             Transform transform = gameObject.transform;
             Vector3 rayPosition = transform.position;
-            rayPosition.y += InternalSettings.OAFNBIDOLGN;
+            rayPosition.y += InternalSettings.OffsetCheck;
 
-            RaycastHit[] hitArray = Physics.RaycastAll(rayPosition, Vector3.down, InternalSettings.ECGNAPMPBOF);
+            RaycastHit[] hitArray = Physics.RaycastAll(rayPosition, Vector3.down, InternalSettings.DistanceCheck);
             if (hitArray.Length == 0)
                 return;
 
@@ -111,7 +111,7 @@ namespace ZenneDor.SceneOptimizer
                     continue;
 
                 // In Terrain mode only hits on a Terrain count. Otherwise any collider does.
-                if (InternalSettings.ICLLGNEEGOC == Constants.SnapMode.Terrain)
+                if (InternalSettings.SnapMode == Constants.SnapMode.Terrain)
                 {
                     if (hit.transform.GetComponent<Terrain>() != null)
                     {
@@ -130,14 +130,14 @@ namespace ZenneDor.SceneOptimizer
                 // Every path through here breaks, so only the first accepted hit is ever used.
                 if (foundPoint)
                 {
-                    // With DJCKHAEGEAJ and DNIBJCKCPEO both false, KEACCGICJCM snaps the height
-                    // and BNBJLGMADLE aligns the rotation.
-                    if (!InternalSettings.DJCKHAEGEAJ && !InternalSettings.DNIBJCKCPEO)
+                    // With MoveUp and MoveDown both false, SnapToGround snaps the height
+                    // and AlignToGround aligns the rotation.
+                    if (!InternalSettings.MoveUp && !InternalSettings.MoveDown)
                     {
-                        if (InternalSettings.KEACCGICJCM)
+                        if (InternalSettings.SnapToGround)
                             SnapToGroundPosition(gameObject, point.y);
 
-                        if (InternalSettings.BNBJLGMADLE)
+                        if (InternalSettings.AlignToGround)
                         {
                             AlignToGroundRotation(gameObject, normal);
                             break;
@@ -146,10 +146,10 @@ namespace ZenneDor.SceneOptimizer
                     else
                     {
                         // Offsets from the hit, not from the object, and leaves rotation alone.
-                        // Example: hit at y 2 with GABPLCNHANK 0.5 gives 2.5 when DJCKHAEGEAJ is
-                        // set, else 1.5.
+                        // Example: hit at y 2 with RaiseAndLowerAmount 0.5 gives 2.5 when MoveUp
+                        // is set, else 1.5.
                         float yPos = point.y;
-                        yPos += (InternalSettings.DJCKHAEGEAJ ? InternalSettings.GABPLCNHANK : -InternalSettings.GABPLCNHANK);
+                        yPos += (InternalSettings.MoveUp ? InternalSettings.RaiseAndLowerAmount : -InternalSettings.RaiseAndLowerAmount);
                         SnapToGroundPosition(gameObject, yPos);
                         break;
                     }
@@ -160,7 +160,7 @@ namespace ZenneDor.SceneOptimizer
         }
 
         /// <summary>
-        /// No raycast: moves from the current height. Example: y 10 with GABPLCNHANK 0.5 gives 10.5
+        /// No raycast: moves from the current height. Example: y 10 with RaiseAndLowerAmount 0.5 gives 10.5
         /// or 9.5.
         /// </summary>
         public void RaiseOrLower(GameObject[] selectedObjects)
@@ -168,7 +168,7 @@ namespace ZenneDor.SceneOptimizer
             foreach (GameObject selectedObject in selectedObjects)
             {
                 float yPos = selectedObject.transform.position.y;
-                yPos += (InternalSettings.DJCKHAEGEAJ ? InternalSettings.GABPLCNHANK : -InternalSettings.GABPLCNHANK);
+                yPos += (InternalSettings.MoveUp ? InternalSettings.RaiseAndLowerAmount : -InternalSettings.RaiseAndLowerAmount);
                 SnapToGroundPosition(selectedObject, yPos);
             }
         }

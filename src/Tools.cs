@@ -85,44 +85,44 @@ namespace ZenneDor.SceneOptimizer
 			{
 				Enabled = true,
 				Name = "Small Objects",
-				Size = new Vector3(16, 16, 16),
-				DrawColor = Color.red,
-				MeshMatchesMinSizeMax = 2f,
-				MinVertexCount = 0f,
-				MaxVertexCount = 200f,
-				ScaleVertexCount = 50f,
+				CellSize = new Vector3(16, 16, 16),
+				VisualizationColor = Color.red,
+				MaxObjectSize = 2f,
+				MinObjectSize = 0f,
+				ObjectlayerCullingDistance = 200f,
+				ShadowLayerCullingDistance = 50f,
 			});
 			OptimizeCommands.Add(new OptimizeCommand
 			{
 				Enabled = true,
 				Name = "Medium Objects",
-				Size = new Vector3(45, 45, 45),
-				DrawColor = Color.green,
-				MeshMatchesMinSizeMax = 64f,
-				MinVertexCount = 2f,
-				MaxVertexCount = 250f,
-				ScaleVertexCount = 150f,
+				CellSize = new Vector3(45, 45, 45),
+				VisualizationColor = Color.green,
+				MaxObjectSize = 64f,
+				MinObjectSize = 2f,
+				ObjectlayerCullingDistance = 250f,
+				ShadowLayerCullingDistance = 150f,
 			});
 			OptimizeCommands.Add(new OptimizeCommand
 			{
 				Enabled = true,
 				Name = "Large Objects",
-				Size = new Vector3(128, 128, 128),
-				DrawColor = Color.blue,
-				MeshMatchesMinSizeMax = 1024f,
-				MinVertexCount = 64f,
-				MaxVertexCount = 1024f,
-				ScaleVertexCount = 400f,
+				CellSize = new Vector3(128, 128, 128),
+				VisualizationColor = Color.blue,
+				MaxObjectSize = 1024f,
+				MinObjectSize = 64f,
+				ObjectlayerCullingDistance = 1024f,
+				ShadowLayerCullingDistance = 400f,
 			});
 			OptimizeCommands.Add(new OptimizeCommand
 			{
 				Enabled = true,
 				Name = "Extra Large Objects",
-				Size = new Vector3(1024, 1024, 1024),
-				DrawColor = Color.red,
-				SeparateInScene = true,
-				MeshMatchesMinSizeMax = 10000f,
-				MinVertexCount = 1024f,
+				CellSize = new Vector3(1024, 1024, 1024),
+				VisualizationColor = Color.red,
+				UseLargeRanges = true,
+				MaxObjectSize = 10000f,
+				MinObjectSize = 1024f,
 			});
 
 			SaveToDisk = true;
@@ -159,12 +159,12 @@ namespace ZenneDor.SceneOptimizer
 				{
 					foreach (var terrain in terrains)
 					{
-						allRoots.Add(new GameObjectEntry { Enabled = true, IncludeChildren = true, GameObject = terrain.gameObject });
+						allRoots.Add(new GameObjectEntry { Enabled = true, DisableChildren = true, GameObject = terrain.gameObject });
 					}
 				}
 
 				if (!allRoots.Exists(match => match.GameObject == rgo))
-					allRoots.Add(new GameObjectEntry { Enabled = true, IncludeChildren = true, GameObject = rgo });
+					allRoots.Add(new GameObjectEntry { Enabled = true, DisableChildren = true, GameObject = rgo });
 			}
 			return allRoots;
 		}

@@ -104,8 +104,8 @@ namespace ZenneDor.SceneOptimizer
         /// <returns></returns>
         public static Dictionary<int, Transform> GetUniqueTransforms(OptimizeCommand command, IEnumerable<GameObjectEntry> entries)
         {
-            var minFilterSize = command.minFilterSize;
-            var maxFilterSize = command.maxFilterSize;
+            var minFilterSize = command.MinObjectSize;
+            var maxFilterSize = command.MaxObjectSize;
             var uniqueTransforms = new Dictionary<int, Transform>();
 
             foreach (var entry in entries)
@@ -115,7 +115,7 @@ namespace ZenneDor.SceneOptimizer
                     continue;
                 }
 
-                var gameObject = entry.gameObject;
+                var gameObject = entry.GameObject;
 
                 if (gameObject == null)
                 {
