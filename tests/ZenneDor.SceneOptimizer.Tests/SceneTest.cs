@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEditor.SceneManagement;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -22,6 +23,40 @@ namespace ZenneDor.SceneOptimizer.Tests
             EditorSceneManager.SaveScene(newScene, Path.Combine(Path.GetTempPath(), $"SceneOptimizerTest{Guid.NewGuid():N}.unity"));
             return newScene;
         }
+
+        protected static Material NewMaterial(string name) => new Material(Shader.Find("Standard")) { name = name };
+
+        /// <summary>A primitive with its collider, under a parent.</summary>
+        protected static GameObject Primitive(PrimitiveType type, Vector3 position, Material material, GameObject parent, float scale = 1f)
+        {
+            var gameObject = GameObject.CreatePrimitive(type);
+            gameObject.GetComponent<MeshRenderer>().sharedMaterial = material;
+            gameObject.transform.position = position;
+            gameObject.transform.localScale = Vector3.one * scale;
+            gameObject.transform.SetParent(parent.transform);
+            return gameObject;
+        }
+
+        /// <summary>The asset as the editor makes it, with its default commands and these roots.</summary>
+        protected static SceneOptimizer NewOptimizer(params GameObject[] roots)
+        {
+            var optimizer = ScriptableObject.CreateInstance<SceneOptimizer>();
+            optimizer.SceneOptimizer.ResetToDefaults();
+            foreach (var root in roots)
+                optimizer.SceneOptimizer.RootGameObjects.Add(new GameObjectEntry(root));
+            return optimizer;
+        }
+
+        protected static OptimizeCall Optimize(SceneOptimizer optimizer)
+        {
+            var call = new OptimizeCall { rootObjects = optimizer.SceneOptimizer.GetAllRoots() };
+            optimizer.ProcessSceneOptimization(call, false, false);
+            return call;
+        }
+
+        /// <summary>The combined objects made under the root, by name prefix.</summary>
+        protected static GameObject[] Made(GameObject root, string prefix) => root.GetComponentsInChildren<Transform>(true)
+            .Select(t => t.gameObject).Where(g => g.name.StartsWith(prefix)).ToArray();
 
         public void Dispose()
         {

@@ -1,0 +1,7 @@
+namespace ZenneDor.SceneOptimizer
+{
+    public class Original : OriginalInternal
+    {
+        
+    }
+}
