@@ -526,7 +526,6 @@ namespace ZenneDor.SceneOptimizer {
                     int key = item2.Key;
                     if (optimizeCall.DisplayCancelableProgress("Processing Meshes", num3, num2)) break;
                     Dictionary<Material, List<MeshCombination>> dictionary4 = GetDistinctMaterialMeshChunk(item2.Value);
-                    List<Renderer> list5 = new List<Renderer>();
                     LODGroup lodGroup2 = dictionary[key];
                     LOD[] lODs = lodGroup2.GetLODs();
                     GameObject gameObject3 = new GameObject($"{LG_PREFIX}{num4}");
@@ -545,7 +544,7 @@ namespace ZenneDor.SceneOptimizer {
                         Dictionary<int, List<MeshCombination>> meshCombinationsByLODLevel = PWUtility.GetMeshCombinationsByLODLevel(materialMeshes.Value);
                         foreach (KeyValuePair<int, List<MeshCombination>> LODLevel in meshCombinationsByLODLevel) {
                             List<MeshCombination> hashedMeshCombinations = LODLevel.Value;
-                            list5.AddRange(GetCombinedRenderers(num7, optimizeCall, material, hashedMeshCombinations, gameObject3.transform, out float totalLODLevel));
+                            List<Renderer> list5 = GetCombinedRenderers(num7, optimizeCall, material, hashedMeshCombinations, gameObject3.transform, out float totalLODLevel);
                             num7++;
                             if (list5.Count == 0) continue;
                             num5 += totalLODLevel;
