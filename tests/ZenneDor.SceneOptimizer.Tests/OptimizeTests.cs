@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
+using UnityEditor.SceneManagement;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using ZenneDor.SceneOptimizer;
 
@@ -17,8 +20,13 @@ namespace ZenneDor.SceneOptimizer.Tests
             var crate = Primitive(PrimitiveType.Cube, new Vector3(3, 0.5f, 2), wood, root);
             crate.transform.eulerAngles = new Vector3(0, 45, 0);
             var optimizer = NewOptimizer(root);
+            var dirty = new List<Scene>();
+            PWEvents.MarkSceneDirty = dirty.Add;
 
             var call = Optimize(optimizer);
+
+            Assert.Equal(new[] { scene }, dirty);
+            Assert.False(optimizer.IsProcessing);
 
             var optimized = Assert.Single(call.combinedMeshes);
             Assert.Equal("Optimized", optimized.name);
@@ -37,6 +45,147 @@ namespace ZenneDor.SceneOptimizer.Tests
             var data = SceneData.GetSceneData(scene);
             Assert.Equal(new[] { rock, crate }, data.Originals);
             Assert.Equal(new[] { optimized }, data.Optimized);
+        }
+
+        [Fact]
+        public void TheSizeBandTakesItsMinimumButNotItsMaximum()
+        {
+            var root = new GameObject("Root");
+            var stone = NewMaterial("Stone");
+            Primitive(PrimitiveType.Cube, Vector3.zero, stone, root, 1.99f);
+            Primitive(PrimitiveType.Cube, new Vector3(4, 0, 0), stone, root, 2f);
+
+            Optimize(NewOptimizer(root));
+
+            var small = Made(root, "Small Objects").Single();
+            var medium = Made(root, "Medium Objects").Single();
+            Assert.Equal(1.99f, Made(small, "M0_").Single().GetComponent<MeshRenderer>().bounds.size.x, 3);
+            Assert.Equal(2f, Made(medium, "M0_").Single().GetComponent<MeshRenderer>().bounds.size.x, 3);
+        }
+
+        [Fact]
+        public void AnLodGroupIsCombinedPerLevelIntoOneLodEach()
+        {
+            var root = new GameObject("Root");
+            var wood = NewMaterial("Wood");
+            var tree = new GameObject("Tree");
+            tree.transform.SetParent(root.transform);
+            var high = Primitive(PrimitiveType.Sphere, Vector3.zero, wood, tree);
+            var low = Primitive(PrimitiveType.Cube, Vector3.zero, wood, tree);
+            tree.AddComponent<LODGroup>().SetLODs(new[]
+            {
+                new LOD(0.5f, new Renderer[] { high.GetComponent<MeshRenderer>() }) { fadeTransitionWidth = 0.2f },
+                new LOD(0.1f, new Renderer[] { low.GetComponent<MeshRenderer>() }),
+            });
+
+            Optimize(NewOptimizer(root));
+
+            var lods = Made(root, "LG").Single().GetComponent<LODGroup>().GetLODs();
+            Assert.Equal(new[] { 0.5f, 0.1f }, lods.Select(l => l.screenRelativeTransitionHeight));
+            Assert.Equal(0.2f, lods[0].fadeTransitionWidth);
+            Assert.Equal(high.GetComponent<MeshFilter>().sharedMesh.vertexCount, lods[0].renderers.Single().GetComponent<MeshFilter>().sharedMesh.vertexCount);
+            Assert.Equal(24, lods[1].renderers.Single().GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        }
+
+        [Fact]
+        public void CollidersAreMergedPerLayerOrAdded()
+        {
+            var root = new GameObject("Root");
+            var stone = NewMaterial("Stone");
+            var box = Primitive(PrimitiveType.Cube, new Vector3(0, 0.5f, 0), stone, root);
+            box.transform.eulerAngles = new Vector3(0, 30, 0);
+            var sphere = Primitive(PrimitiveType.Sphere, new Vector3(2, 0.5f, 0), stone, root);
+            var capsule = Primitive(PrimitiveType.Capsule, new Vector3(0, 0.5f, 2), stone, root);
+            capsule.GetComponent<CapsuleCollider>().direction = 0;
+            capsule.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
+            var mesh = new GameObject("Mesh");
+            mesh.AddComponent<MeshFilter>().sharedMesh = PWUtility.GetPrimitiveMesh(PrimitiveType.Cube);
+            mesh.AddComponent<MeshRenderer>().sharedMaterial = stone;
+            mesh.AddComponent<MeshCollider>().sharedMesh = PWUtility.GetPrimitiveMesh(PrimitiveType.Cube);
+            mesh.transform.position = new Vector3(2, 0.5f, 2);
+            mesh.transform.localScale = new Vector3(1.5f, 1, 1);
+            mesh.transform.SetParent(root.transform);
+            var bare = Primitive(PrimitiveType.Cube, new Vector3(1, 0.5f, 1), stone, root);
+            Object.Destroy(bare.GetComponent<Collider>());
+            EngineLoop.RunFrame();
+            var colliders = new Collider[] { box.GetComponent<Collider>(), sphere.GetComponent<Collider>(), capsule.GetComponent<Collider>(), mesh.GetComponent<Collider>() };
+            for (int i = 0; i < colliders.Length; i++)
+                colliders[i].gameObject.layer = i + 1;
+            var optimizer = NewOptimizer(root);
+            optimizer.SceneOptimizer.OptimizeCommands[0].AddColliders = true;
+            optimizer.SceneOptimizer.OptimizeCommands[0].AddColliderLayer = 9;
+
+            Optimize(optimizer);
+
+            for (int i = 0; i < colliders.Length; i++)
+            {
+                var merged = Made(root, $"CL{i + 1}_0").Single();
+                Assert.Equal(i + 1, merged.layer);
+                Assert.Equal(colliders[i].bounds.ToString(), merged.GetComponent<MeshCollider>().bounds.ToString());
+            }
+            var added = Made(root, "CR9").Single();
+            Assert.Equal(9, added.layer);
+            Assert.Equal(bare.GetComponent<MeshRenderer>().bounds.ToString(), added.GetComponent<MeshCollider>().bounds.ToString());
+        }
+
+        [Fact]
+        public void ACommandCanDisableTheOriginalRenderersAndSetLayerCulling()
+        {
+            var root = new GameObject("Root");
+            var rock = Primitive(PrimitiveType.Cube, Vector3.zero, NewMaterial("Stone"), root);
+            var culling = new GameObject("Culling").AddComponent<CullingSystem>();
+            var optimizer = NewOptimizer(root);
+            var command = optimizer.SceneOptimizer.OptimizeCommands[0];
+            command.DisableRenderers = true;
+            command.AddLayerCulling = true;
+            command.MeshLayer = 8;
+
+            Optimize(optimizer);
+
+            Assert.False(rock.GetComponent<MeshRenderer>().enabled);
+            Assert.Equal(8, Made(root, "M").Single().layer);
+            Assert.Equal(200f, culling.ObjectLayerCullingDistances[8]);
+            Assert.Equal(50f, culling.ShadowLayerCullingDistances[8]);
+        }
+
+        [Fact]
+        public void DisabledCommandsAndRootsAndUnsavedScenesAreSkipped()
+        {
+            var stone = NewMaterial("Stone");
+            var root = new GameObject("Root");
+            var rock = Primitive(PrimitiveType.Cube, Vector3.zero, stone, root);
+            var skippedRoot = new GameObject("Skipped");
+            var skipped = Primitive(PrimitiveType.Cube, Vector3.zero, stone, skippedRoot);
+            EditorSceneManager.NewScene(NewSceneSetup.EmptyScene, NewSceneMode.Additive);
+            var unsavedRoot = new GameObject("Unsaved");
+            var unsaved = Primitive(PrimitiveType.Cube, Vector3.zero, stone, unsavedRoot);
+            var optimizer = NewOptimizer(root, skippedRoot, unsavedRoot);
+            optimizer.SceneOptimizer.OptimizeCommands[0].Enabled = false;
+            var call = new OptimizeCall { rootObjects = optimizer.SceneOptimizer.GetAllRoots() };
+            call.rootObjects[1].Enabled = false;
+
+            optimizer.ProcessSceneOptimization(call, false, false);
+
+            Assert.Empty(call.combinedMeshes);
+            Assert.Empty(Made(root, "M"));
+            Assert.False(rock.activeSelf);
+            Assert.True(skipped.activeSelf);
+            Assert.True(unsaved.activeSelf);
+        }
+
+        [Fact]
+        public void ACancelledProgressStopsTheRun()
+        {
+            var root = new GameObject("Root");
+            Primitive(PrimitiveType.Cube, Vector3.zero, NewMaterial("Stone"), root);
+            var optimizer = NewOptimizer(root);
+            PWEvents.DisplayCancelableProgress = (title, info, progress) => true;
+
+            var call = Optimize(optimizer);
+
+            Assert.True(call.cancelled);
+            Assert.Empty(call.combinedMeshes);
+            Assert.Empty(Made(root, "M"));
         }
 
         [Fact]
