@@ -31,8 +31,8 @@ namespace UnityEngine
         public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
 
         public Vector3[] vertices { get => (Vector3[])m_vertices.Clone(); set => m_vertices = (Vector3[])value.Clone(); }
-        public Vector3[] normals { get => (Vector3[])m_normals.Clone(); set => m_normals = (Vector3[])value.Clone(); }
-        public Vector2[] uv { get => (Vector2[])m_uvs[0].Clone(); set => m_uvs[0] = (Vector2[])value.Clone(); }
+        public Vector3[] normals => (Vector3[])m_normals.Clone();
+        public Vector2[] uv => (Vector2[])m_uvs[0].Clone();
         public Vector2[] uv2 => (Vector2[])m_uvs[1].Clone();
         public Vector2[] uv3 => (Vector2[])m_uvs[2].Clone();
         public Vector2[] uv4 => (Vector2[])m_uvs[3].Clone();
@@ -264,7 +264,7 @@ namespace UnityEngine
         }
     }
 
-    public enum LODFadeMode { None, CrossFade }
+    public enum LODFadeMode { None }
 
     public struct LOD
     {

@@ -26,10 +26,8 @@ namespace UnityEngine
         // As in Unity, a destroyed object compares equal to null.
         public static bool operator ==(Object a, Object b) => IsNull(a) ? IsNull(b) : !IsNull(b) && ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !IsNull(o);
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
         public override int GetHashCode() => m_id;
-        public override string ToString() => name;
 
         /// <summary>Deferred to the end of the frame, as in Unity.</summary>
         public static void Destroy(Object obj)
@@ -82,8 +80,6 @@ namespace UnityEngine
             Attach(transform);
             EngineLoop.s_objects.Add(this);
         }
-
-        public GameObject() : this("New Game Object") { }
 
         public Transform transform { get; private set; }
         public int layer { get; set; }
@@ -176,7 +172,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public bool CompareTag(string tag) => gameObject.CompareTag(tag);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();

@@ -152,7 +152,7 @@ namespace UnityEngine
         }
     }
 
-    public enum LightType { Spot, Directional, Point }
+    public enum LightType { Directional, Point }
 
     public class Light : Behaviour
     {

@@ -14,14 +14,7 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Transform parent
-        {
-            get => m_parent;
-            set => SetParent(value);
-        }
-
-        public int childCount => m_children.Count;
-        public Transform GetChild(int index) => m_children[index];
+        public Transform parent => m_parent;
 
         /// <summary>Enumerates the direct children.</summary>
         public IEnumerator GetEnumerator() => m_children.ToList().GetEnumerator();

@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEditor.SceneManagement;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using ZenneDor.SceneOptimizer;
@@ -93,6 +94,7 @@ namespace ZenneDor.SceneOptimizer.Tests
             data.AddOptimized(optimized);
             Assert.False(original.activeSelf);
             var second = NewSavedScene(NewSceneMode.Additive);
+            SceneManager.SetActiveScene(scene);
 
             var all = SceneData.GetActiveSceneData().ToArray();
 
