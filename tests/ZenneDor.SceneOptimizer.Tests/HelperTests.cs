@@ -17,12 +17,7 @@ namespace ZenneDor.SceneOptimizer.Tests
         {
             var root = new GameObject("Root");
             var wood = NewMaterial("Wood");
-            var tree = new GameObject("Tree");
-            tree.transform.SetParent(root.transform);
-            var high = Primitive(PrimitiveType.Sphere, Vector3.zero, wood, tree);
-            var low = Primitive(PrimitiveType.Cube, Vector3.zero, wood, tree);
-            var lodGroup = tree.AddComponent<LODGroup>();
-            lodGroup.SetLODs(new[] { new LOD(0.5f, new Renderer[] { high.GetComponent<Renderer>() }), new LOD(0.1f, new Renderer[] { low.GetComponent<Renderer>() }) });
+            var (lodGroup, high, low) = Tree(root, wood);
             var rock = Primitive(PrimitiveType.Cube, new Vector3(3, 0, 0), wood, root);
             Primitive(PrimitiveType.Cube, new Vector3(6, 0, 0), wood, root, 3f);
             var call = new OptimizeCall { root = root };
@@ -36,9 +31,9 @@ namespace ZenneDor.SceneOptimizer.Tests
             Assert.Equal(new[] { 0, 1 }, byLevel.Keys);
             Assert.Empty(PWUtility.GetUniqueMaterials(call, 0, 2));
             Assert.Equal(new[] { wood }, PWUtility.GetUniqueMaterials(new OptimizeCall { root = root }, 0, 10).Values);
-            Assert.Single(PWUtility.GetUniqueLODGroups(new[] { root, tree }));
+            Assert.Single(PWUtility.GetUniqueLODGroups(new[] { root, lodGroup.gameObject }));
             var command = new OptimizeCommand { MaxObjectSize = 2 };
-            var entries = new[] { new GameObjectEntry(root), new GameObjectEntry(tree), null };
+            var entries = new[] { new GameObjectEntry(root), new GameObjectEntry(lodGroup.gameObject), null };
             Assert.Equal(new[] { high.transform, low.transform, rock.transform }, PWUtility.GetUniqueTransforms(command, entries).Values);
         }
 

@@ -67,16 +67,7 @@ namespace ZenneDor.SceneOptimizer.Tests
         public void AnLodGroupIsCombinedPerLevelIntoOneLodEach()
         {
             var root = new GameObject("Root");
-            var wood = NewMaterial("Wood");
-            var tree = new GameObject("Tree");
-            tree.transform.SetParent(root.transform);
-            var high = Primitive(PrimitiveType.Sphere, Vector3.zero, wood, tree);
-            var low = Primitive(PrimitiveType.Cube, Vector3.zero, wood, tree);
-            tree.AddComponent<LODGroup>().SetLODs(new[]
-            {
-                new LOD(0.5f, new Renderer[] { high.GetComponent<MeshRenderer>() }) { fadeTransitionWidth = 0.2f },
-                new LOD(0.1f, new Renderer[] { low.GetComponent<MeshRenderer>() }),
-            });
+            var (_, high, _) = Tree(root, NewMaterial("Wood"));
 
             Optimize(NewOptimizer(root));
 

@@ -37,6 +37,22 @@ namespace ZenneDor.SceneOptimizer.Tests
             return gameObject;
         }
 
+        /// <summary>A tree under the parent: an LOD group of a sphere at level 0 and a cube at level 1.</summary>
+        protected static (LODGroup lodGroup, GameObject high, GameObject low) Tree(GameObject parent, Material material)
+        {
+            var tree = new GameObject("Tree");
+            tree.transform.SetParent(parent.transform);
+            var high = Primitive(PrimitiveType.Sphere, Vector3.zero, material, tree);
+            var low = Primitive(PrimitiveType.Cube, Vector3.zero, material, tree);
+            var lodGroup = tree.AddComponent<LODGroup>();
+            lodGroup.SetLODs(new[]
+            {
+                new LOD(0.5f, new Renderer[] { high.GetComponent<MeshRenderer>() }) { fadeTransitionWidth = 0.2f },
+                new LOD(0.1f, new Renderer[] { low.GetComponent<MeshRenderer>() }),
+            });
+            return (lodGroup, high, low);
+        }
+
         /// <summary>The asset as the editor makes it, with its default commands and these roots.</summary>
         protected static SceneOptimizer NewOptimizer(params GameObject[] roots)
         {
