@@ -70,6 +70,8 @@ tools.RootGameObjects.Add(new GameObjectEntry(root));
 tools.OptimizeCommands[0].AddLayerCulling = true;
 // The editor shows a progress bar here; this host shows none and never cancels.
 PWEvents.DisplayCancelableProgress = (title, info, progress) => false;
+// The editor stores each combined mesh as an asset beside its scene; this host prints it and hands it back.
+PWEvents.SaveMeshToDisk = (meshScene, mesh) => { Console.WriteLine($"Saved mesh {mesh.name} in scene {meshScene.name}"); return mesh; };
 var call = new OptimizeCall { rootObjects = tools.GetAllRoots() };
 optimizer.ProcessSceneOptimization(call, false, false);
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -11,14 +12,27 @@ namespace ZenneDor.SceneOptimizer
     public class SceneOptimizer : SceneOptimizerInternal
     {
         /// <summary>
-        /// useGaia chooses no other path, since IsGaiaTerrainLoadedScene stays false here. Each scene
-        /// the run touched is marked dirty.
+        /// useGaia chooses no other path, since IsGaiaTerrainLoadedScene stays false here. With the
+        /// tools' SaveToDisk set, each mesh the run made is handed once to PWEvents.SaveMeshToDisk and
+        /// what it returns takes that mesh's place. Each scene the run touched is marked dirty.
         /// </summary>
         public override void ProcessSceneOptimization(OptimizeCall optimizeCall, bool useGaia, bool recordUndo)
         {
             IsProcessing = true;
             optimizeCall.combinedMeshes = ProcessSceneOptimization(optimizeCall, recordUndo);
             IsProcessing = false;
+
+            if (SceneOptimizer.SaveToDisk)
+            {
+                var saved = new Dictionary<Mesh, Mesh>();
+                foreach (var combinedMesh in optimizeCall.combinedMeshes.Distinct())
+                {
+                    foreach (var meshFilter in combinedMesh.GetComponentsInChildren<MeshFilter>(true))
+                        meshFilter.sharedMesh = SaveMeshToDisk(saved, meshFilter.gameObject, meshFilter.sharedMesh);
+                    foreach (var meshCollider in combinedMesh.GetComponentsInChildren<MeshCollider>(true))
+                        meshCollider.sharedMesh = SaveMeshToDisk(saved, meshCollider.gameObject, meshCollider.sharedMesh);
+                }
+            }
 
             var scenes = new List<Scene>();
             foreach (var entry in optimizeCall.rootObjects)
@@ -37,6 +51,13 @@ namespace ZenneDor.SceneOptimizer
             {
                 PWEvents.MarkSceneDirty(scene);
             }
+        }
+
+        private static Mesh SaveMeshToDisk(Dictionary<Mesh, Mesh> saved, GameObject holder, Mesh mesh)
+        {
+            if (!saved.TryGetValue(mesh, out var savedMesh))
+                saved[mesh] = savedMesh = PWEvents.SaveMeshToDisk(holder.scene, mesh);
+            return savedMesh;
         }
 
         public override void AddOriginal(GameObject gameObject, bool recordUndo = false)

@@ -180,6 +180,45 @@ namespace ZenneDor.SceneOptimizer.Tests
         }
 
         [Fact]
+        public void WithSaveToDiskEachMadeMeshIsHandedOnceAndReplacedByWhatTheHookReturns()
+        {
+            var root = new GameObject("Root");
+            var stone = NewMaterial("Stone");
+            Primitive(PrimitiveType.Cube, Vector3.zero, stone, root);
+            var bare = Primitive(PrimitiveType.Cube, new Vector3(20, 0, 0), stone, root, 4f);
+            Object.Destroy(bare.GetComponent<Collider>());
+            EngineLoop.RunFrame();
+            var handed = new List<(Scene scene, Mesh mesh)>();
+            var returned = new List<Mesh>();
+            PWEvents.SaveMeshToDisk = (meshScene, mesh) =>
+            {
+                handed.Add((meshScene, mesh));
+                returned.Add(new Mesh());
+                return returned[^1];
+            };
+            var optimizer = NewOptimizer(root);
+            optimizer.SceneOptimizer.OptimizeCommands[1].AddColliders = true;
+
+            var optimized = Optimize(optimizer).combinedMeshes.Single();
+
+            Assert.NotEmpty(Made(optimized, "CL"));
+            Assert.NotEmpty(Made(optimized, "CA"));
+            var held = optimized.GetComponentsInChildren<MeshFilter>(true).Select(f => f.sharedMesh)
+                .Concat(optimized.GetComponentsInChildren<MeshCollider>(true).Select(c => c.sharedMesh));
+            Assert.All(held, mesh => Assert.Contains(mesh, returned));
+            Assert.Equal(handed.Count, handed.Select(h => h.mesh).Distinct().Count());
+            Assert.All(handed, h => Assert.Equal(scene, h.scene));
+
+            handed.Clear();
+            var unsavedRoot = new GameObject("Not Saved");
+            Primitive(PrimitiveType.Cube, Vector3.zero, stone, unsavedRoot);
+            var notSaving = NewOptimizer(unsavedRoot);
+            notSaving.SceneOptimizer.SaveToDisk = false;
+            Assert.Single(Optimize(notSaving).combinedMeshes);
+            Assert.Empty(handed);
+        }
+
+        [Fact]
         public void TheFpsTesterShowsTheOriginalsOrTheOptimizedObjects()
         {
             var root = new GameObject("Root");

@@ -78,6 +78,7 @@ namespace ZenneDor.SceneOptimizer.Tests
         {
             PWEvents.DisplayCancelableProgress = null;
             PWEvents.MarkSceneDirty = null;
+            PWEvents.SaveMeshToDisk = null;
             Time.captureDeltaTime = 0;
             if (File.Exists(scene.path))
                 File.Delete(scene.path);
