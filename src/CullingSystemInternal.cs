@@ -40,8 +40,8 @@ namespace ZenneDor.SceneOptimizer
 
         protected void FindReferences()
         {
-            m_mainCamera = PWUtility.FindMainCamera();
-            m_sunLight = PWUtility.FindDirectionalLight();
+            if (m_mainCamera == null) m_mainCamera = PWUtility.FindMainCamera();
+            if (m_sunLight == null) m_sunLight = PWUtility.FindDirectionalLight();
         }
         protected void OnEnable()
         {

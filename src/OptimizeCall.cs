@@ -30,16 +30,15 @@ namespace ZenneDor.SceneOptimizer
         {
             float progress = count / total;
             string displayTitle = $"{ProgressTitle}, {progressTitle} {count} of {total}";
-            // Each call replaces cancelled with the latest answer instead of keeping an earlier
-            // true.
-            cancelled = PWEvents.DisplayCancelableProgress.Invoke(displayTitle, "Now Optimizing...", progress);
+            // An earlier true is kept, so once cancelled every later call answers true.
+            cancelled |= PWEvents.DisplayCancelableProgress.Invoke(displayTitle, "Now Optimizing...", progress);
             return cancelled;
         }
 
         public bool DisplayStepCountProgress()
         {
             float progress = currentStepCount / totalStepCount;
-            cancelled = PWEvents.DisplayCancelableProgress.Invoke(ProgressTitle, "Now Optimizing...", progress);
+            cancelled |= PWEvents.DisplayCancelableProgress.Invoke(ProgressTitle, "Now Optimizing...", progress);
             return cancelled;
         }
 

@@ -471,7 +471,7 @@ namespace ZenneDor.SceneOptimizer {
 
         public bool IsMaterialActive(int id) {
             foreach (MaterialEntry item in m_materialFilter)
-                if (item.Material.GetInstanceID() == id)
+                if (item.Material != null && item.Material.GetInstanceID() == id)
                     return item.Enabled;
 
             return true;
@@ -494,6 +494,7 @@ namespace ZenneDor.SceneOptimizer {
             int maxProgress = spatialHashing.chunks.Sum(item => item.Value.Count);
             int progress = 0;
             foreach (KeyValuePair<Vector3Int, List<MeshCombination>> spatialChunk in spatialHashing.chunks) {
+                if (optimizeCall.cancelled) break;
                 Vector3 worldPoint = spatialHashing.GetWorldPoint(spatialChunk.Key);
                 worldPoint.y -= spatialHashing.CellSize.y * 0.5f;
                 GameObject gameObject2 = new GameObject($"{SP_PREFIX}{num}");

@@ -84,7 +84,7 @@ namespace ZenneDor.SceneOptimizer
         /// <summary>
         /// Casts down from InternalSettings.OffsetCheck above the object over
         /// InternalSettings.DistanceCheck, ignoring the object and its children. RaycastAll returns
-        /// hits in no set order.
+        /// hits in no set order, so they are sorted nearest first.
         /// </summary>
         public void AlignSnapToGroundSlope(GameObject gameObject)
         {
@@ -97,6 +97,7 @@ namespace ZenneDor.SceneOptimizer
             RaycastHit[] hitArray = Physics.RaycastAll(rayPosition, Vector3.down, InternalSettings.DistanceCheck);
             if (hitArray.Length == 0)
                 return;
+            System.Array.Sort(hitArray, (a, b) => a.distance.CompareTo(b.distance));
 
             Vector3 point = Vector3.zero;
             Vector3 normal = Vector3.zero;
@@ -127,7 +128,7 @@ namespace ZenneDor.SceneOptimizer
                     foundPoint = true;
                 }
 
-                // Every path through here breaks, so only the first accepted hit is ever used.
+                // Every path through here breaks, so only the nearest accepted hit is ever used.
                 if (foundPoint)
                 {
                     // With MoveUp and MoveDown both false, SnapToGround snaps the height

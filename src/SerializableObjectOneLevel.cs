@@ -31,7 +31,7 @@ namespace ZenneDor.SceneOptimizer
 
 			var objType = objectType.type;
 
-			if(objType.IsGenericType && typeof(ICollection<>).MakeGenericType(objType.GetGenericArguments()).IsAssignableFrom(objType))
+			if(objType.IsGenericType && objType.GetGenericArguments().Length == 1 && typeof(ICollection<>).MakeGenericType(objType.GetGenericArguments()).IsAssignableFrom(objType))
             {
 				_object = Activator.CreateInstance(objType);
 				return;
@@ -115,7 +115,7 @@ namespace ZenneDor.SceneOptimizer
 
 			objectType = new SerializableType(_object.GetType());
 
-			if(_object.GetType().IsGenericType && typeof(ICollection<>).MakeGenericType(_object.GetType().GetGenericArguments()).IsAssignableFrom(_object.GetType()))
+			if(_object.GetType().IsGenericType && _object.GetType().GetGenericArguments().Length == 1 && typeof(ICollection<>).MakeGenericType(_object.GetType().GetGenericArguments()).IsAssignableFrom(_object.GetType()))
 				return;
 
 			if (typeof(UnityEngine.Object).IsAssignableFrom(_object.GetType()))

@@ -54,6 +54,12 @@ namespace ZenneDor.SceneOptimizer.Tests
             optimizer.Settings.SnapMode = Constants.SnapMode.Mesh;
             optimizer.ProcessSelectedObjects(new[] { overBox });
             Assert.Equal(3f, overBox.transform.position.y, 3);
+
+            var bridge = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            bridge.transform.position = new Vector3(50, 10, 50);
+            overTerrain.transform.position = new Vector3(50, 40, 50);
+            optimizer.ProcessSelectedObjects(new[] { overTerrain });
+            Assert.Equal(10.5f, overTerrain.transform.position.y, 3);
         }
 
         [Fact]

@@ -177,6 +177,15 @@ namespace ZenneDor.SceneOptimizer.Tests
             Assert.True(call.cancelled);
             Assert.Empty(call.combinedMeshes);
             Assert.Empty(Made(root, "M"));
+
+            var later = new GameObject("Later");
+            Primitive(PrimitiveType.Cube, Vector3.zero, NewMaterial("Stone"), later);
+            Primitive(PrimitiveType.Cube, new Vector3(40, 0, 0), NewMaterial("Wood"), later);
+            int answers = 0;
+            PWEvents.DisplayCancelableProgress = (title, info, progress) => title.Contains("Processing Meshes") && answers++ == 0;
+            Assert.True(Optimize(NewOptimizer(later)).cancelled);
+            Assert.Empty(Made(later, "M"));
+            Assert.Single(Made(later, "SP"));
         }
 
         [Fact]

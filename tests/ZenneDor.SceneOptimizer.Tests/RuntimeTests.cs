@@ -37,6 +37,14 @@ namespace ZenneDor.SceneOptimizer.Tests
             Assert.Same(sun, culling.SunLight);
             Assert.Equal(110f, camera.layerCullDistances[3]);
             Assert.Equal(50f, sun.layerShadowCullDistances[3]);
+
+            var assigned = new GameObject("Assigned").AddComponent<Camera>();
+            culling.MainCamera = assigned;
+            culling.enabled = false;
+            culling.enabled = true;
+            EngineLoop.RunFrame();
+            Assert.Same(assigned, culling.MainCamera);
+            Assert.Equal(110f, assigned.layerCullDistances[3]);
         }
 
         [Fact]

@@ -99,6 +99,7 @@ namespace ZenneDor.SceneOptimizer.Tests
 
             command.AddNewMaterial();
             Assert.Null(command.MaterialFilter[2].Material);
+            Assert.True(command.IsMaterialActive(NewMaterial("Unlisted").GetInstanceID()));
             command.RemoveMaterialFilter(0);
             command.RemoveMaterialFilter(5);
             Assert.Equal(new[] { wood, null }, command.MaterialFilter.Select(m => m.Material));
