@@ -120,7 +120,7 @@ namespace ZenneDor.SceneOptimizer {
 
         private Dictionary<int, List<Mesh>> GetMergedLayerColliders(Tools tools, Transform owner, List<Collider> colliders) {
             Dictionary<int, List<Mesh>> dictionary = new Dictionary<int, List<Mesh>>();
-            for (int i = 0; i < 31; i++) {
+            for (int i = 0; i < 32; i++) {
                 Collider[] allColliders = colliders.Where(x => x.gameObject.layer == i).ToArray();
                 Dictionary<int, List<CombineInstance>> materialHash = new Dictionary<int, List<CombineInstance>>();
                 int vertexOverflowCount = 0;
@@ -179,6 +179,7 @@ namespace ZenneDor.SceneOptimizer {
                         }
                     }
 
+                    if (colliderMesh == null) continue;
                     Matrix4x4 matrix = owner.worldToLocalMatrix * Matrix4x4.TRS(position, rotation, localScale);
                     if (CheckVertexOverflow(vertexOverflowCount, colliderMesh)) {
                         materialId++;
@@ -230,7 +231,7 @@ namespace ZenneDor.SceneOptimizer {
             try {
                 num = checked(vertexCount + mesh.vertexCount);
             }
-            catch (Exception) {
+            catch (OverflowException) {
                 result = true;
             }
 
@@ -571,7 +572,7 @@ namespace ZenneDor.SceneOptimizer {
                         }
                     }
 
-                    float num8 = num5 / num6;
+                    float num8 = num5 / Mathf.Max(num6, 1);
                     LODGroup lODGroup = gameObject3.AddComponent<LODGroup>();
                     lODGroup.enabled = lodGroup2.enabled;
                     lODGroup.fadeMode = lodGroup2.fadeMode;

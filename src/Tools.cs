@@ -254,7 +254,7 @@ namespace ZenneDor.SceneOptimizer
 
 				root.DisableChildren();
 
-				if (optimizedParent != null)
+				if (optimizedParent != null && !newObjects.Contains(optimizedParent))
 				{
 					optimizedCache.Add(rootTrans, optimizedParent.transform);
 					optimizer.AddOptimized(optimizedParent, recordUndo);

@@ -834,9 +834,9 @@ namespace ZenneDor.SceneOptimizer
         /// </summary>
         public static bool Math_IsPowerOf2(int value)
         {
-            // A power of two has a single set bit, so subtracting 1 clears it and sets only lower
-            // bits. For example, 8 & 7 is 0, while 6 & 5 is 4.
-            return (value & (value -1)) == 0;
+            // A power of two is positive and has a single set bit, so subtracting 1 clears it and
+            // sets only lower bits. For example, 8 & 7 is 0, while 6 & 5 is 4.
+            return value > 0 && (value & (value -1)) == 0;
         }
 
         /// <summary>
