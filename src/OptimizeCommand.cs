@@ -8,8 +8,6 @@ using UnityEngine.Rendering;
 
 #endregion
 
-#pragma warning disable 0219
-
 namespace ZenneDor.SceneOptimizer {
     [Serializable]
     public class OptimizeCommand {
@@ -119,13 +117,13 @@ namespace ZenneDor.SceneOptimizer {
         }
 
         private Dictionary<int, List<Mesh>> GetMergedLayerColliders(Tools tools, Transform owner, List<Collider> colliders) {
-            Dictionary<int, List<Mesh>> dictionary = new Dictionary<int, List<Mesh>>();
+            Dictionary<int, List<Mesh>> layerMeshes = new Dictionary<int, List<Mesh>>();
             for (int i = 0; i < 32; i++) {
-                Collider[] allColliders = colliders.Where(x => x.gameObject.layer == i).ToArray();
-                Dictionary<int, List<CombineInstance>> materialHash = new Dictionary<int, List<CombineInstance>>();
-                int vertexOverflowCount = 0;
-                int materialId = 0;
-                foreach (Collider collider in allColliders) {
+                Collider[] layerColliders = colliders.Where(x => x.gameObject.layer == i).ToArray();
+                Dictionary<int, List<CombineInstance>> combineChunks = new Dictionary<int, List<CombineInstance>>();
+                int chunkVertexCount = 0;
+                int chunkIndex = 0;
+                foreach (Collider collider in layerColliders) {
                     Mesh colliderMesh = null;
                     Transform transform = collider.transform;
                     Vector3 localScale = transform.localScale;
@@ -172,42 +170,40 @@ namespace ZenneDor.SceneOptimizer {
                             position = sphere.bounds.center;
                             break;
                         }
-                        case MeshCollider mesh: {
-                            colliderMesh = mesh.sharedMesh;
-                            localScale = mesh.transform.lossyScale;
+                        case MeshCollider meshCollider: {
+                            colliderMesh = meshCollider.sharedMesh;
+                            localScale = meshCollider.transform.lossyScale;
                             break;
                         }
                     }
 
                     if (colliderMesh == null) continue;
                     Matrix4x4 matrix = owner.worldToLocalMatrix * Matrix4x4.TRS(position, rotation, localScale);
-                    if (CheckVertexOverflow(vertexOverflowCount, colliderMesh)) {
-                        materialId++;
-                        vertexOverflowCount = 0;
+                    if (CheckVertexOverflow(chunkVertexCount, colliderMesh)) {
+                        chunkIndex++;
+                        chunkVertexCount = 0;
                     }
 
-                    if (colliderMesh != null) vertexOverflowCount += colliderMesh.vertexCount;
-                    if (!materialHash.ContainsKey(materialId)) materialHash.Add(materialId, new List<CombineInstance>());
-                    materialHash[materialId].Add(new CombineInstance {
+                    chunkVertexCount += colliderMesh.vertexCount;
+                    if (!combineChunks.ContainsKey(chunkIndex)) combineChunks.Add(chunkIndex, new List<CombineInstance>());
+                    combineChunks[chunkIndex].Add(new CombineInstance {
                         mesh = colliderMesh,
                         transform = matrix
                     });
                 }
 
-                if (materialHash.Count > 0) {
-                    foreach (KeyValuePair<int, List<CombineInstance>> entry in materialHash) {
-                        int key = entry.Key;
-                        List<CombineInstance> value = entry.Value;
+                if (combineChunks.Count > 0) {
+                    foreach (List<CombineInstance> combines in combineChunks.Values) {
                         Mesh mesh = new Mesh();
                         mesh.indexFormat = m_meshFormat;
-                        mesh.CombineMeshes(value.ToArray(), true);
-                        if (!dictionary.ContainsKey(i)) dictionary.Add(i, new List<Mesh>());
-                        dictionary[i].Add(mesh);
+                        mesh.CombineMeshes(combines.ToArray(), true);
+                        if (!layerMeshes.ContainsKey(i)) layerMeshes.Add(i, new List<Mesh>());
+                        layerMeshes[i].Add(mesh);
                     }
                 }
             }
 
-            return dictionary;
+            return layerMeshes;
         }
 
         public bool MergeColliders {
@@ -227,22 +223,22 @@ namespace ZenneDor.SceneOptimizer {
 
         private bool CheckVertexOverflow(int vertexCount, Mesh mesh) {
             bool result = false;
-            int num = 0;
+            int total = 0;
             try {
-                num = checked(vertexCount + mesh.vertexCount);
+                total = checked(vertexCount + mesh.vertexCount);
             }
             catch (OverflowException) {
                 result = true;
             }
 
-            if (m_meshFormat == IndexFormat.UInt16) return num >= 65535;
+            if (m_meshFormat == IndexFormat.UInt16) return total >= UInt16.MaxValue;
             return result;
         }
 
-        private List<Renderer> GetCombinedRenderers(int id, OptimizeCall optimizeCall, Material material, List<MeshCombination> hashedMeshCombinations, Transform owner, out float totalLODLevel) {
-            int num = 0;
-            totalLODLevel = 0.01f;
-            List<Renderer> list = new List<Renderer>();
+        private List<Renderer> GetCombinedRenderers(int id, OptimizeCall optimizeCall, Material material, List<MeshCombination> hashedMeshCombinations, Transform owner, out float totalLodSize) {
+            int partIndex = 0;
+            totalLodSize = 0.01f;
+            List<Renderer> renderers = new List<Renderer>();
             if (hashedMeshCombinations.Count > 0) {
                 MeshCombination meshCombination = hashedMeshCombinations[0];
                 Mesh mesh = meshCombination.mesh;
@@ -253,34 +249,34 @@ namespace ZenneDor.SceneOptimizer {
                 currentMeshCombines.Add(meshCombination);
                 for (int i = 1; i < hashedMeshCombinations.Count; i++) {
                     MeshCombination combine = hashedMeshCombinations[i];
-                    Mesh mesh2 = combine.mesh;
-                    Transform transform2 = combine.transform;
-                    if (CheckVertexOverflow(currentVertexCount, mesh2)) {
-                        list.Add(GetCombinedName($"M{id}_{num}", optimizeCall, meshBounds, material, currentMeshCombines, currentVertexCount, owner, out float lOD));
-                        num++;
-                        totalLODLevel += lOD;
+                    Mesh combineMesh = combine.mesh;
+                    Transform combineTransform = combine.transform;
+                    if (CheckVertexOverflow(currentVertexCount, combineMesh)) {
+                        renderers.Add(GetCombinedRenderer($"M{id}_{partIndex}", optimizeCall, meshBounds, material, currentMeshCombines, currentVertexCount, owner, out float lodSize));
+                        partIndex++;
+                        totalLodSize += lodSize;
                         currentMeshCombines.Clear();
-                        meshBounds = PWMath.GetMeshBounds(mesh2, transform2);
+                        meshBounds = PWMath.GetMeshBounds(combineMesh, combineTransform);
                         currentVertexCount = 0;
                     }
 
                     currentMeshCombines.Add(combine);
-                    currentVertexCount += mesh2.vertexCount;
-                    meshBounds.Encapsulate(PWMath.GetMeshBounds(mesh2, transform2));
+                    currentVertexCount += combineMesh.vertexCount;
+                    meshBounds.Encapsulate(PWMath.GetMeshBounds(combineMesh, combineTransform));
                 }
 
                 if (currentMeshCombines.Count > 0) {
-                    list.Add(GetCombinedName($"M{id}_{num}", optimizeCall, meshBounds, material, currentMeshCombines, currentVertexCount, owner, out float lOD));
-                    num++;
-                    totalLODLevel += lOD;
+                    renderers.Add(GetCombinedRenderer($"M{id}_{partIndex}", optimizeCall, meshBounds, material, currentMeshCombines, currentVertexCount, owner, out float lodSize));
+                    partIndex++;
+                    totalLodSize += lodSize;
                     currentMeshCombines.Clear();
                 }
             }
 
-            return list;
+            return renderers;
         }
 
-        private Renderer GetCombinedName(string newName, OptimizeCall optimizeCall, Bounds currentBounds, Material material, List<MeshCombination> hashedMeshCombinations, int vertexCount, Transform owner, out float lodLevel) {
+        private Renderer GetCombinedRenderer(string newName, OptimizeCall optimizeCall, Bounds currentBounds, Material material, List<MeshCombination> hashedMeshCombinations, int vertexCount, Transform owner, out float lodSize) {
             GameObject gameObject = new GameObject(newName);
             gameObject.layer = MeshLayer;
             gameObject.isStatic = IsStatic;
@@ -291,36 +287,36 @@ namespace ZenneDor.SceneOptimizer {
             int i = 0;
             float sizeDistanceScale = 0f;
             int count = 0;
-            List<CombineInstance> list = new List<CombineInstance>();
-            CombineInstance[] array = new CombineInstance[hashedMeshCombinations.Count];
-            List<Collider> list2 = new List<Collider>();
+            List<CombineInstance> combinesWithoutColliders = new List<CombineInstance>();
+            CombineInstance[] combines = new CombineInstance[hashedMeshCombinations.Count];
+            List<Collider> colliders = new List<Collider>();
             for (; i < hashedMeshCombinations.Count; i++) {
                 MeshCombination meshCombination = hashedMeshCombinations[i];
-                Transform transform2 = meshCombination.transform;
+                Transform meshTransform = meshCombination.transform;
                 Matrix4x4 matrix = transform.worldToLocalMatrix * meshCombination.transform.localToWorldMatrix;
-                Collider[] components = transform2.GetComponents<Collider>();
+                Collider[] components = meshTransform.GetComponents<Collider>();
                 CombineInstance item = new CombineInstance {
                     mesh = meshCombination.mesh,
                     transform = matrix
                 };
-                if (components.Length == 0) list.Add(item);
-                list2.AddRange(components);
-                array[i] = item;
-                float num = Vector3.Distance(array[i].transform.GetColumn(3), currentBounds.center);
-                sizeDistanceScale += num;
+                if (components.Length == 0) combinesWithoutColliders.Add(item);
+                colliders.AddRange(components);
+                combines[i] = item;
+                float distance = Vector3.Distance(combines[i].transform.GetColumn(3), currentBounds.center);
+                sizeDistanceScale += distance;
                 count++;
             }
 
-            float num2 = sizeDistanceScale / count / sizeDistanceScale;
-            float num3 = currentBounds.size.y * 0.5f;
-            float num4 = num3 * num2;
-            lodLevel = num3 + num4;
+            float distanceRatio = sizeDistanceScale / count / sizeDistanceScale;
+            float halfHeight = currentBounds.size.y * 0.5f;
+            float scaledHalfHeight = halfHeight * distanceRatio;
+            lodSize = halfHeight + scaledHalfHeight;
             MeshFilter meshFilter = gameObject.AddComponent<MeshFilter>();
             Mesh mesh = new Mesh();
             string meshName = GetMeshName(owner);
             mesh.name = meshName + gameObject.name;
             mesh.indexFormat = MeshFormat;
-            mesh.CombineMeshes(array);
+            mesh.CombineMeshes(combines);
             mesh.RecalculateBounds();
             mesh.RecalculateNormals();
             mesh.RecalculateTangents();
@@ -330,53 +326,53 @@ namespace ZenneDor.SceneOptimizer {
             meshRenderer.sharedMaterial = material;
             meshRenderer.transform.SetParent(owner);
             if (m_mergeColliders) {
-                Dictionary<int, List<Mesh>> mergedLayerColliders = GetMergedLayerColliders(optimizeCall.owner, gameObject.transform, list2);
+                Dictionary<int, List<Mesh>> mergedLayerColliders = GetMergedLayerColliders(optimizeCall.owner, gameObject.transform, colliders);
                 if (mergedLayerColliders.Count > 0) {
                     foreach (KeyValuePair<int, List<Mesh>> entry in mergedLayerColliders) {
-                        int key = entry.Key;
+                        int layer = entry.Key;
                         List<Mesh> value = entry.Value;
-                        int num5 = 0;
-                        foreach (Mesh item2 in value) {
-                            GameObject gameObject2 = new GameObject($"CL{key}_{num5}");
-                            gameObject2.layer = key;
-                            MeshCollider meshCollider = gameObject2.AddComponent<MeshCollider>();
-                            item2.name = meshName + gameObject.name + gameObject2.name;
-                            meshCollider.sharedMesh = item2;
-                            gameObject2.transform.position = gameObject.transform.position;
-                            gameObject2.transform.SetParent(gameObject.transform);
-                            num5++;
+                        int colliderIndex = 0;
+                        foreach (Mesh colliderMesh in value) {
+                            GameObject mergedColliderObject = new GameObject($"CL{layer}_{colliderIndex}");
+                            mergedColliderObject.layer = layer;
+                            MeshCollider meshCollider = mergedColliderObject.AddComponent<MeshCollider>();
+                            colliderMesh.name = meshName + gameObject.name + mergedColliderObject.name;
+                            meshCollider.sharedMesh = colliderMesh;
+                            mergedColliderObject.transform.position = gameObject.transform.position;
+                            mergedColliderObject.transform.SetParent(gameObject.transform);
+                            colliderIndex++;
                         }
                     }
                 }
                 else if (m_addColliders) {
-                    GameObject gameObject3 = new GameObject($"CA{m_addColliderLayer}");
-                    gameObject3.layer = m_addColliderLayer;
-                    MeshCollider meshCollider2 = gameObject3.AddComponent<MeshCollider>();
-                    meshCollider2.sharedMesh = meshFilter.sharedMesh;
-                    meshCollider2.transform.position = gameObject.transform.position;
-                    meshCollider2.transform.SetParent(gameObject.transform);
+                    GameObject addedColliderObject = new GameObject($"CA{m_addColliderLayer}");
+                    addedColliderObject.layer = m_addColliderLayer;
+                    MeshCollider addedCollider = addedColliderObject.AddComponent<MeshCollider>();
+                    addedCollider.sharedMesh = meshFilter.sharedMesh;
+                    addedCollider.transform.position = gameObject.transform.position;
+                    addedCollider.transform.SetParent(gameObject.transform);
                 }
             }
             else if (m_addColliders) {
-                GameObject gameObject4 = new GameObject($"CA{m_addColliderLayer}");
-                gameObject4.layer = m_addColliderLayer;
-                MeshCollider meshCollider3 = gameObject4.AddComponent<MeshCollider>();
-                meshCollider3.sharedMesh = meshFilter.sharedMesh;
-                meshCollider3.transform.position = gameObject.transform.position;
-                meshCollider3.transform.SetParent(gameObject.transform);
+                GameObject addedColliderObject = new GameObject($"CA{m_addColliderLayer}");
+                addedColliderObject.layer = m_addColliderLayer;
+                MeshCollider addedCollider = addedColliderObject.AddComponent<MeshCollider>();
+                addedCollider.sharedMesh = meshFilter.sharedMesh;
+                addedCollider.transform.position = gameObject.transform.position;
+                addedCollider.transform.SetParent(gameObject.transform);
             }
 
-            if (m_addColliders && list.Count > 0) {
-                GameObject gameObject5 = new GameObject($"CR{m_addColliderLayer}");
-                gameObject5.layer = m_addColliderLayer;
-                MeshCollider meshCollider4 = gameObject5.AddComponent<MeshCollider>();
-                Mesh mesh2 = new Mesh();
-                mesh2.name = meshName + gameObject.name + gameObject5.name;
-                mesh2.indexFormat = IndexFormat.UInt32;
-                mesh2.CombineMeshes(list.ToArray());
-                meshCollider4.sharedMesh = mesh2;
-                gameObject5.transform.position = gameObject.transform.position;
-                gameObject5.transform.SetParent(gameObject.transform);
+            if (m_addColliders && combinesWithoutColliders.Count > 0) {
+                GameObject newColliderObject = new GameObject($"CR{m_addColliderLayer}");
+                newColliderObject.layer = m_addColliderLayer;
+                MeshCollider newCollider = newColliderObject.AddComponent<MeshCollider>();
+                Mesh newColliderMesh = new Mesh();
+                newColliderMesh.name = meshName + gameObject.name + newColliderObject.name;
+                newColliderMesh.indexFormat = IndexFormat.UInt32;
+                newColliderMesh.CombineMeshes(combinesWithoutColliders.ToArray());
+                newCollider.sharedMesh = newColliderMesh;
+                newColliderObject.transform.position = gameObject.transform.position;
+                newColliderObject.transform.SetParent(gameObject.transform);
             }
 
             return meshRenderer;
@@ -411,7 +407,7 @@ namespace ZenneDor.SceneOptimizer {
             optimizeCall.visitedMeshes = new List<int>();
             foreach (GameObjectEntry rootObject in optimizeCall.rootObjects) {
                 GameObject gameObject = rootObject.GameObject;
-                if (!(gameObject == null)) {
+                if (gameObject != null) {
                     optimizeCall.root = gameObject;
                     MaterialDictionary uniqueMaterials = PWUtility.GetUniqueMaterials(optimizeCall, m_minObjectSize, m_maxObjectSize);
                     ScanForMaterials(uniqueMaterials);
@@ -455,7 +451,7 @@ namespace ZenneDor.SceneOptimizer {
             get => m_useLargeRanges;
         }
 
-        public UnityEngine.Rendering.IndexFormat MeshFormat {
+        public IndexFormat MeshFormat {
             set => m_meshFormat = value;
             get => m_meshFormat;
         }
@@ -481,149 +477,148 @@ namespace ZenneDor.SceneOptimizer {
         public List<MaterialEntry> MaterialFilter => m_materialFilter;
 
         public List<GameObject> ProcessOptimization(SceneOptimizerInternal optimizer, OptimizeCall optimizeCall) {
-            List<GameObject> list = new List<GameObject>();
+            List<GameObject> result = new List<GameObject>();
             Dictionary<int, List<MeshCombination>> uniqueMeshCombinations = PWUtility.GetUniqueMeshCombinations(optimizeCall, m_minObjectSize, m_maxObjectSize);
-            if (uniqueMeshCombinations.Count == 0 || optimizeCall.cancelled) return list;
-            GameObject gameObject = new GameObject(m_name);
+            if (uniqueMeshCombinations.Count == 0 || optimizeCall.cancelled) return result;
+            GameObject commandObject = new GameObject(m_name);
             SpatialHashing<MeshCombination> spatialHashing = GetSpatialHashing(uniqueMeshCombinations);
             Bounds bounds = spatialHashing.GetBounds();
             Vector3 center = bounds.center;
             center.y -= bounds.extents.y;
-            gameObject.transform.position = center;
-            list.Add(gameObject);
-            int num = 0;
+            commandObject.transform.position = center;
+            result.Add(commandObject);
+            int cellIndex = 0;
             int maxProgress = spatialHashing.chunks.Sum(item => item.Value.Count);
             int progress = 0;
             foreach (KeyValuePair<Vector3Int, List<MeshCombination>> spatialChunk in spatialHashing.chunks) {
                 if (optimizeCall.cancelled) break;
                 Vector3 worldPoint = spatialHashing.GetWorldPoint(spatialChunk.Key);
                 worldPoint.y -= spatialHashing.CellSize.y * 0.5f;
-                GameObject gameObject2 = new GameObject($"{SP_PREFIX}{num}");
-                gameObject2.transform.position = worldPoint;
-                gameObject2.transform.SetParent(gameObject.transform);
-                Transform transform = gameObject2.transform;
-                List<MeshCombination> list2 = spatialChunk.Value;
-                Dictionary<int, LODGroup> dictionary = new Dictionary<int, LODGroup>();
-                Dictionary<int, List<MeshCombination>> dictionary2 = new Dictionary<int, List<MeshCombination>>();
-                List<MeshCombination> list4 = new List<MeshCombination>();
-                foreach (MeshCombination item in list2) {
+                GameObject cellObject = new GameObject($"{SP_PREFIX}{cellIndex}");
+                cellObject.transform.position = worldPoint;
+                cellObject.transform.SetParent(commandObject.transform);
+                Transform cellTransform = cellObject.transform;
+                List<MeshCombination> cellMeshCombinations = spatialChunk.Value;
+                Dictionary<int, LODGroup> lodGroups = new Dictionary<int, LODGroup>();
+                Dictionary<int, List<MeshCombination>> lodGroupMeshCombinations = new Dictionary<int, List<MeshCombination>>();
+                List<MeshCombination> ungroupedMeshCombinations = new List<MeshCombination>();
+                foreach (MeshCombination item in cellMeshCombinations) {
                     progress++;
                     if (optimizeCall.DisplayCancelableProgress("Sorting Groups", progress, maxProgress)) break;
                     LODGroup lodGroup = item.lodGroup;
                     if (lodGroup != null) {
                         int lodGroupHash = lodGroup.GetLODGroupHash();
-                        if (!dictionary2.ContainsKey(lodGroupHash)) dictionary2[lodGroupHash] = new List<MeshCombination>();
-                        dictionary2[lodGroupHash].Add(item);
-                        if (!dictionary.ContainsKey(lodGroupHash)) dictionary[lodGroupHash] = lodGroup;
+                        if (!lodGroupMeshCombinations.ContainsKey(lodGroupHash)) lodGroupMeshCombinations[lodGroupHash] = new List<MeshCombination>();
+                        lodGroupMeshCombinations[lodGroupHash].Add(item);
+                        if (!lodGroups.ContainsKey(lodGroupHash)) lodGroups[lodGroupHash] = lodGroup;
                     }
                     else {
-                        list4.Add(item);
+                        ungroupedMeshCombinations.Add(item);
                     }
                 }
 
-                int num2 = dictionary2.Sum(item => item.Value.Count);
-                int num3 = 0;
-                int num4 = 0;
-                foreach (KeyValuePair<int, List<MeshCombination>> item2 in dictionary2) {
-                    int key = item2.Key;
-                    if (optimizeCall.DisplayCancelableProgress("Processing Meshes", num3, num2)) break;
-                    Dictionary<Material, List<MeshCombination>> dictionary4 = GetDistinctMaterialMeshChunk(item2.Value);
-                    LODGroup lodGroup2 = dictionary[key];
-                    LOD[] lODs = lodGroup2.GetLODs();
-                    GameObject gameObject3 = new GameObject($"{LG_PREFIX}{num4}");
-                    gameObject3.layer = MeshLayer;
-                    gameObject3.isStatic = IsStatic;
-                    gameObject3.transform.position = worldPoint;
-                    gameObject3.transform.SetParent(transform);
-                    Dictionary<int, List<Renderer>> dictionary5 = new Dictionary<int, List<Renderer>>();
-                    float num5 = 0.01f;
-                    int num6 = 0;
-                    int num7 = 0;
-                    foreach (KeyValuePair<Material, List<MeshCombination>> materialMeshes in dictionary4) {
-                        num3++;
-                        if (optimizeCall.DisplayCancelableProgress("Processing Meshes", num3, num2)) break;
+                int lodProgressTotal = lodGroupMeshCombinations.Sum(item => item.Value.Count);
+                int lodProgress = 0;
+                int lodGroupIndex = 0;
+                foreach (KeyValuePair<int, List<MeshCombination>> lodGroupEntry in lodGroupMeshCombinations) {
+                    int lodGroupHash = lodGroupEntry.Key;
+                    if (optimizeCall.DisplayCancelableProgress("Processing Meshes", lodProgress, lodProgressTotal)) break;
+                    Dictionary<Material, List<MeshCombination>> materialMeshChunks = GetDistinctMaterialMeshChunk(lodGroupEntry.Value);
+                    LODGroup sourceLodGroup = lodGroups[lodGroupHash];
+                    LOD[] lods = sourceLodGroup.GetLODs();
+                    GameObject lodGroupObject = new GameObject($"{LG_PREFIX}{lodGroupIndex}");
+                    lodGroupObject.layer = MeshLayer;
+                    lodGroupObject.isStatic = IsStatic;
+                    lodGroupObject.transform.position = worldPoint;
+                    lodGroupObject.transform.SetParent(cellTransform);
+                    Dictionary<int, List<Renderer>> lodLevelRenderers = new Dictionary<int, List<Renderer>>();
+                    float totalLodSize = 0.01f;
+                    int lodSizeCount = 0;
+                    int meshIndex = 0;
+                    foreach (KeyValuePair<Material, List<MeshCombination>> materialMeshes in materialMeshChunks) {
+                        lodProgress++;
+                        if (optimizeCall.DisplayCancelableProgress("Processing Meshes", lodProgress, lodProgressTotal)) break;
                         Material material = materialMeshes.Key;
                         Dictionary<int, List<MeshCombination>> meshCombinationsByLODLevel = PWUtility.GetMeshCombinationsByLODLevel(materialMeshes.Value);
-                        foreach (KeyValuePair<int, List<MeshCombination>> LODLevel in meshCombinationsByLODLevel) {
-                            List<MeshCombination> hashedMeshCombinations = LODLevel.Value;
-                            List<Renderer> list5 = GetCombinedRenderers(num7, optimizeCall, material, hashedMeshCombinations, gameObject3.transform, out float totalLODLevel);
-                            num7++;
-                            if (list5.Count == 0) continue;
-                            num5 += totalLODLevel;
-                            num6++;
-                            int lODLevelIndex = LODLevel.Key;
-                            if (!dictionary5.ContainsKey(lODLevelIndex)) dictionary5[lODLevelIndex] = new List<Renderer>();
-                            dictionary5[lODLevelIndex].AddRange(list5);
+                        foreach (KeyValuePair<int, List<MeshCombination>> lodLevel in meshCombinationsByLODLevel) {
+                            List<MeshCombination> hashedMeshCombinations = lodLevel.Value;
+                            List<Renderer> combinedRenderers = GetCombinedRenderers(meshIndex, optimizeCall, material, hashedMeshCombinations, lodGroupObject.transform, out float levelLodSize);
+                            meshIndex++;
+                            if (combinedRenderers.Count == 0) continue;
+                            totalLodSize += levelLodSize;
+                            lodSizeCount++;
+                            int lodLevelIndex = lodLevel.Key;
+                            if (!lodLevelRenderers.ContainsKey(lodLevelIndex)) lodLevelRenderers[lodLevelIndex] = new List<Renderer>();
+                            lodLevelRenderers[lodLevelIndex].AddRange(combinedRenderers);
                         }
                     }
 
-                    List<LOD> list6 = new List<LOD>();
-                    for (int i = 0; i < lODs.Length; i++) {
-                        if (optimizeCall.DisplayCancelableProgress("Processing Meshes", num3, num2)) break;
-                        if (dictionary5.ContainsKey(i)) {
-                            Renderer[] renderers = dictionary5[i].ToArray();
-                            LOD lod = lODs[i];
-                            LOD item3 = new LOD {
+                    List<LOD> newLods = new List<LOD>();
+                    for (int i = 0; i < lods.Length; i++) {
+                        if (optimizeCall.DisplayCancelableProgress("Processing Meshes", lodProgress, lodProgressTotal)) break;
+                        if (lodLevelRenderers.ContainsKey(i)) {
+                            Renderer[] levelRenderers = lodLevelRenderers[i].ToArray();
+                            LOD lod = lods[i];
+                            LOD newLod = new LOD {
                                 fadeTransitionWidth = lod.fadeTransitionWidth,
-                                renderers = renderers,
+                                renderers = levelRenderers,
                                 screenRelativeTransitionHeight = m_addLodGroup ? m_lodCullPercentage * 0.01f : lod.screenRelativeTransitionHeight
                             };
-                            list6.Add(item3);
+                            newLods.Add(newLod);
                         }
                     }
 
-                    float num8 = num5 / Mathf.Max(num6, 1);
-                    LODGroup lODGroup = gameObject3.AddComponent<LODGroup>();
-                    lODGroup.enabled = lodGroup2.enabled;
-                    lODGroup.fadeMode = lodGroup2.fadeMode;
-                    lODGroup.animateCrossFading = lodGroup2.animateCrossFading;
-                    lODGroup.localReferencePoint = lodGroup2.localReferencePoint;
-                    lODGroup.SetLODs(list6.ToArray());
-                    lODGroup.size = num8 * m_lodSizeMultiplier;
-                    gameObject3.transform.SetParent(transform);
-                    num4++;
+                    float averageLodSize = totalLodSize / Mathf.Max(lodSizeCount, 1);
+                    LODGroup newLodGroup = lodGroupObject.AddComponent<LODGroup>();
+                    newLodGroup.enabled = sourceLodGroup.enabled;
+                    newLodGroup.fadeMode = sourceLodGroup.fadeMode;
+                    newLodGroup.animateCrossFading = sourceLodGroup.animateCrossFading;
+                    newLodGroup.localReferencePoint = sourceLodGroup.localReferencePoint;
+                    newLodGroup.SetLODs(newLods.ToArray());
+                    newLodGroup.size = averageLodSize * m_lodSizeMultiplier;
+                    lodGroupObject.transform.SetParent(cellTransform);
+                    lodGroupIndex++;
                 }
 
-                Dictionary<Material, List<MeshCombination>> dictionary6 = GetDistinctMaterialMeshChunk(list4);
-                int num9 = 0;
-                foreach (KeyValuePair<Material, List<MeshCombination>> item4 in dictionary6) {
-                    if (optimizeCall.DisplayCancelableProgress("Processing Meshes", num3, num2)) break;
-                    Material material2 = item4.Key;
-                    List<MeshCombination> list7 = item4.Value;
+                Dictionary<Material, List<MeshCombination>> ungroupedMaterialMeshChunks = GetDistinctMaterialMeshChunk(ungroupedMeshCombinations);
+                int materialIndex = 0;
+                foreach (KeyValuePair<Material, List<MeshCombination>> materialMeshes in ungroupedMaterialMeshChunks) {
+                    if (optimizeCall.DisplayCancelableProgress("Processing Meshes", lodProgress, lodProgressTotal)) break;
+                    Material material = materialMeshes.Key;
+                    List<MeshCombination> meshCombinations = materialMeshes.Value;
                     if (m_addLodGroup) {
-                        GameObject gameObject4 = new GameObject($"{LG_PREFIX}{num9}");
-                        gameObject4.layer = MeshLayer;
-                        gameObject4.isStatic = IsStatic;
-                        gameObject4.transform.position = worldPoint;
-                        gameObject4.transform.SetParent(transform);
-                        List<Renderer> list8 = GetCombinedRenderers(num9, optimizeCall, material2, list7, gameObject4.transform, out float totalLODLevel2);
-                        List<LOD> list9 = new List<LOD>();
-                        list9.Add(new LOD(m_lodCullPercentage * 0.01f, list8.ToArray()));
-                        LODGroup lODGroup2 = gameObject4.AddComponent<LODGroup>();
-                        lODGroup2.enabled = true;
-                        lODGroup2.fadeMode = LODFadeMode.None;
-                        lODGroup2.animateCrossFading = false;
-                        lODGroup2.localReferencePoint = worldPoint;
-                        lODGroup2.SetLODs(list9.ToArray());
-                        lODGroup2.RecalculateBounds();
-                        lODGroup2.size = lODGroup2.size * m_lodSizeMultiplier;
+                        GameObject lodGroupObject = new GameObject($"{LG_PREFIX}{materialIndex}");
+                        lodGroupObject.layer = MeshLayer;
+                        lodGroupObject.isStatic = IsStatic;
+                        lodGroupObject.transform.position = worldPoint;
+                        lodGroupObject.transform.SetParent(cellTransform);
+                        List<Renderer> combinedRenderers = GetCombinedRenderers(materialIndex, optimizeCall, material, meshCombinations, lodGroupObject.transform, out _);
+                        List<LOD> newLods = new List<LOD>();
+                        newLods.Add(new LOD(m_lodCullPercentage * 0.01f, combinedRenderers.ToArray()));
+                        LODGroup newLodGroup = lodGroupObject.AddComponent<LODGroup>();
+                        newLodGroup.enabled = true;
+                        newLodGroup.fadeMode = LODFadeMode.None;
+                        newLodGroup.animateCrossFading = false;
+                        newLodGroup.localReferencePoint = worldPoint;
+                        newLodGroup.SetLODs(newLods.ToArray());
+                        newLodGroup.RecalculateBounds();
+                        newLodGroup.size = newLodGroup.size * m_lodSizeMultiplier;
                     }
                     else {
-                        GetCombinedRenderers(num9, optimizeCall, material2, list7, transform, out float totalLODLevel3);
+                        GetCombinedRenderers(materialIndex, optimizeCall, material, meshCombinations, cellTransform, out _);
                     }
 
-                    num9++;
+                    materialIndex++;
                 }
 
-                num++;
+                cellIndex++;
             }
 
             if (m_disableRenderers) {
-                Dictionary<int, List<MeshCombination>> dictionary7 = uniqueMeshCombinations;
-                foreach (KeyValuePair<int, List<MeshCombination>> item5 in dictionary7)
-                foreach (MeshCombination item6 in item5.Value) {
-                    MeshRenderer component = item6.transform.GetComponent<MeshRenderer>();
-                    if (component != null) component.enabled = false;
+                foreach (KeyValuePair<int, List<MeshCombination>> entry in uniqueMeshCombinations)
+                foreach (MeshCombination meshCombination in entry.Value) {
+                    MeshRenderer meshRenderer = meshCombination.transform.GetComponent<MeshRenderer>();
+                    if (meshRenderer != null) meshRenderer.enabled = false;
                 }
             }
 
@@ -635,7 +630,7 @@ namespace ZenneDor.SceneOptimizer {
                 }
             }
 
-            return list;
+            return result;
         }
 
         public Color ObjectVisualizationColor {
@@ -645,21 +640,21 @@ namespace ZenneDor.SceneOptimizer {
 
         public float LodCullPercentageValue => m_lodCullPercentage;
 
-        public UnityEngine.Color VisualizationColor {
+        public Color VisualizationColor {
             set => m_visualizationColor = value;
             get => m_visualizationColor;
         }
 
-        public UnityEngine.Color ShadowVisualizationColor {
+        public Color ShadowVisualizationColor {
             set => m_shadowVisualizationColor = value;
             get => m_shadowVisualizationColor;
         }
 
-        private Dictionary<UnityEngine.Material, List<MeshCombination>> GetDistinctMaterialMeshChunk(List<MeshCombination> hashedMeshCombinations) {
-            Dictionary<UnityEngine.Material, List<MeshCombination>> dictionary = new Dictionary<UnityEngine.Material, List<MeshCombination>>();
+        private Dictionary<Material, List<MeshCombination>> GetDistinctMaterialMeshChunk(List<MeshCombination> hashedMeshCombinations) {
+            Dictionary<Material, List<MeshCombination>> dictionary = new Dictionary<Material, List<MeshCombination>>();
             foreach (MeshCombination item in hashedMeshCombinations) {
-                UnityEngine.Material material = item.material;
-                if (!(material == null)) {
+                Material material = item.material;
+                if (material != null) {
                     if (m_filterMaterials) {
                         int instanceID = material.GetInstanceID();
                         if (!IsMaterialActive(instanceID)) continue;
