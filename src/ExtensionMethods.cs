@@ -49,31 +49,31 @@ namespace ZenneDor.SceneOptimizer
             int[] triangles = mesh.GetTriangles(aSubMeshIndex);
             // The source copies every channel of the mesh. The target starts with positions only
             // and gains the other channels as vertices are added.
-            MeshCombiner meshBucket = new MeshCombiner(mesh);
-            MeshCombiner meshBucket2 = new MeshCombiner();
+            MeshCombiner source = new MeshCombiner(mesh);
+            MeshCombiner target = new MeshCombiner();
             Dictionary<int, int> vertMapping = new Dictionary<int, int>();
-            int[] array = new int[triangles.Length];
+            int[] indices = new int[triangles.Length];
             for (int i = 0; i < triangles.Length; i++)
             {
-                int num = triangles[i];
+                int index = triangles[i];
                 // Each source index is copied once, so vertices shared between triangles stay
                 // shared. Example: triangles [5,2,7, 2,7,9] become vertices 5,2,7,9 at 0..3 and
                 // indices [0,1,2, 1,2,3].
-                if (!vertMapping.TryGetValue(num, out var value))
+                if (!vertMapping.TryGetValue(index, out var newIndex))
                 {
-                    value = meshBucket2.Add(meshBucket, num);
-                    vertMapping.Add(num, value);
+                    newIndex = target.Add(source, index);
+                    vertMapping.Add(index, newIndex);
                 }
 
-                array[i] = value;
+                indices[i] = newIndex;
             }
 
-            Mesh mesh2 = new Mesh();
-            meshBucket2.AssignTo(mesh2);
+            Mesh submesh = new Mesh();
+            target.AssignTo(submesh);
             // This must follow AssignTo so every index falls within the new vertex count and the
             // index format is already set.
-            mesh2.triangles = array;
-            return mesh2;
+            submesh.triangles = indices;
+            return submesh;
         }
 
         /// <summary>
@@ -235,7 +235,7 @@ namespace ZenneDor.SceneOptimizer
 
             string path = gameObject.scene.path;
 
-            return !File.Exists((path));
+            return !File.Exists(path);
         }
 
         /// <summary>

@@ -15,9 +15,9 @@ namespace ZenneDor.SceneOptimizer
         [SerializeField] private bool m_disableChildren = true;
         public bool DisableChildren { get => m_disableChildren; set => m_disableChildren = value; }
 
-        public GameObjectEntry(GameObject transform) 
+        public GameObjectEntry(GameObject gameObject) 
         {
-            m_gameObject = transform;
+            m_gameObject = gameObject;
         }
 
         public GameObjectEntry()

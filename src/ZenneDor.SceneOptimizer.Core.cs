@@ -369,7 +369,7 @@ namespace ZenneDor.SceneOptimizer
         }
 
         /// <summary>
-        /// Finds the lowest point of the mesh in its local coordinates opace
+        /// Finds the lowest point of the mesh in its local coordinate space
         /// </summary>
         public static Vector3 FindLowestPointOfMesh(Mesh sharedMesh)
         {
